@@ -89,7 +89,9 @@ public class VehicleController : MonoBehaviour
     /// <summary>
     /// Private in the game, which is why the plug-in reads it by reflection.
     /// </summary>
-    private int turboBoosts = 0;
+#pragma warning disable CS0169
+    private int turboBoosts;
+#pragma warning restore CS0169
 }
 
 namespace GameNetcodeStuff

@@ -157,11 +157,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component
-    {
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         internal bool started;
     }
@@ -204,8 +200,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-
-        public float distance { get; internal set; }
     }
 
     public static class Physics
@@ -263,7 +257,7 @@ namespace UnityEngine
 
                 if (!inside && entry <= exit && entry <= maxDistance)
                 {
-                    hits.Add(new RaycastHit { collider = box, distance = entry });
+                    hits.Add(new RaycastHit { collider = box });
                 }
             }
 
@@ -290,11 +284,6 @@ namespace UnityEngine
         public static Vector2 operator -(Vector2 left, Vector2 right)
         {
             return new Vector2(left.x - right.x, left.y - right.y);
-        }
-
-        public override string ToString()
-        {
-            return FormattableString.Invariant($"({x:0.00}, {y:0.00})");
         }
     }
 

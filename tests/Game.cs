@@ -127,6 +127,16 @@ namespace CruiserStatus.Tests
             player.transform.position = new Vector3(0f, 1f, 0f);
         }
 
+        /// <summary>
+        /// The game keeps the count private, so it is set the way the plug-in reads it.
+        /// </summary>
+        public void SetTurboBoosts(int boosts)
+        {
+            typeof(VehicleController)
+                .GetField("turboBoosts", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(Cruiser, boosts);
+        }
+
         public void Frames(int count = 1)
         {
             for (int frame = 0; frame < count; frame++)

@@ -107,9 +107,7 @@ namespace CruiserStatus.Tests
             game.Cruiser.gear = CarGearShift.Reverse;
             game.Cruiser.backDoorOpen = true;
             game.Cruiser.currentPassenger = game.AddPlayer("Sam", new Vector3(0f, 0f, 40f));
-            typeof(VehicleController)
-                .GetField("turboBoosts", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(game.Cruiser, 3);
+            game.SetTurboBoosts(3);
 
             game.Frames(3);
 

@@ -111,9 +111,7 @@ namespace CruiserStatus.Tests
             Game game = new Game();
             game.Seat();
             game.Cruiser.carHP = hitPoints;
-            typeof(VehicleController)
-                .GetField("turboBoosts", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(game.Cruiser, boosts);
+            game.SetTurboBoosts(boosts);
 
             game.Frames();
 
