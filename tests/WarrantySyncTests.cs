@@ -69,6 +69,15 @@ namespace CruiserStatus.Tests
             Assert.Equal(new byte[] { 2, 2 }, lateReceived);
             Assert.Equal(new byte[] { 1, 2 }, earlyReceived);
             host.Shutdown();
+            game.Frames();
+            host.StartHost();
+            game.Frames();
+            NetworkManager next = new NetworkManager();
+            List<byte> nextReceived = Receive(next);
+            next.StartClient(host);
+
+            Assert.Equal(new byte[] { 2 }, nextReceived);
+            host.Shutdown();
         }
 
         [Fact]

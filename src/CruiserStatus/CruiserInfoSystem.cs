@@ -727,20 +727,16 @@ namespace CruiserStatus
                                 WarrantyStateMessage
                             );
 
-                        if (warrantyNetworkManager.IsServer)
-                        {
-                            warrantyNetworkManager.CustomMessagingManager
-                                .UnregisterNamedMessageHandler(
-                                    WarrantyRequestMessage
-                                );
-                        }
+                        // Not gated on IsServer: a host that has shut down has already cleared it,
+                        // and removing what a client never registered does nothing.
+                        warrantyNetworkManager.CustomMessagingManager
+                            .UnregisterNamedMessageHandler(
+                                WarrantyRequestMessage
+                            );
                     }
 
-                    if (warrantyNetworkManager.IsServer)
-                    {
-                        warrantyNetworkManager.OnClientConnectedCallback -=
-                            OnWarrantyClientConnected;
-                    }
+                    warrantyNetworkManager.OnClientConnectedCallback -=
+                        OnWarrantyClientConnected;
                 }
                 catch
                 {
