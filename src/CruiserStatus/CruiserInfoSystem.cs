@@ -532,8 +532,8 @@ namespace CruiserStatus
         }
 
         /// <summary>
-        /// Accepted only on clients, and only from the server, whose client id is 0. Bytes above 2
-        /// are dropped and the previous value is kept.
+        /// Accepted only on clients, and only from the server. Bytes above 2 are dropped and the
+        /// previous value is kept.
         /// </summary>
         private static void OnWarrantyStateMessage(
             ulong senderClientId,
@@ -545,7 +545,7 @@ namespace CruiserStatus
 
             if (networkManager == null ||
                 networkManager.IsServer ||
-                senderClientId != 0UL)
+                senderClientId != NetworkManager.ServerClientId)
             {
                 return;
             }
