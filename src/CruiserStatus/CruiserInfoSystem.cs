@@ -827,23 +827,23 @@ namespace CruiserStatus
             PlayerControllerB localPlayer =
                 GameNetworkManager.Instance?.localPlayerController;
 
-            foreach (PlayerControllerB passenger in
+            foreach (PlayerControllerB player in
                      round.allPlayerScripts)
             {
-                if (!IsOccupied(passenger))
+                if (!IsOccupied(player))
                 {
                     continue;
                 }
 
                 bool seated =
-                    passenger == vehicle.currentDriver ||
+                    player == vehicle.currentDriver ||
                     (
-                        passenger == localPlayer &&
+                        player == localPlayer &&
                         vehicle.localPlayerInControl
                     ) ||
-                    passenger == vehicle.currentPassenger ||
+                    player == vehicle.currentPassenger ||
                     (
-                        passenger == localPlayer &&
+                        player == localPlayer &&
                         vehicle.localPlayerInPassengerSeat
                     );
 
@@ -853,7 +853,7 @@ namespace CruiserStatus
                 }
 
                 if (StandingOn(
-                        passenger,
+                        player,
                         vehicle
                     ))
                 {
