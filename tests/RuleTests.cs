@@ -6,7 +6,7 @@ using Xunit;
 namespace CruiserStatus.Tests
 {
     /// <summary>
-    /// The rules that the jobs rest on, each run through the HUD's frames.
+    /// The rules that the features rest on, each run through the HUD's frames.
     /// </summary>
     public class RuleTests
     {

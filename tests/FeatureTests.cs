@@ -6,9 +6,9 @@ using Xunit;
 namespace CruiserStatus.Tests
 {
     /// <summary>
-    /// One test a job of the plug-in, each from its load through the HUD's frames.
+    /// One test for each feature of the plug-in, each from its load through the HUD's frames.
     /// </summary>
-    public class JobTests
+    public class FeatureTests
     {
         [Fact]
         public void LoadLogsWritesDefaultsPatchesTheHudAndCreatesTheHost()
